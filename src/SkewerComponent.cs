@@ -1,0 +1,52 @@
+using RoR2.Projectile;
+using RoR2;
+using UnityEngine;
+
+namespace Pyke
+{
+    [RequireComponent(typeof(ProjectileController))]
+    [RequireComponent(typeof(Rigidbody))]
+    public class SkewerComponent : MonoBehaviour
+    {
+        public float range;
+        public float baseSpeed;
+        public float speedGrowth;
+        private float age;
+        private bool returning;
+        ProjectileController controller;
+        CharacterBody ownerBody;
+        Rigidbody rigidbody;
+        float currentSpeed;
+        public void Start()
+        {
+            ownerBody = GetComponent<ProjectileController>().owner.GetComponent<CharacterBody>();
+            rigidbody = GetComponent<Rigidbody>();
+            currentSpeed = baseSpeed * ownerBody.attackSpeed;
+            rigidbody.velocity = currentSpeed * transform.forward;
+        }
+        public void FixedUpdate()
+        {
+            age += Time.fixedDeltaTime;
+            var myDir = (ownerBody.corePosition - transform.position);
+            var dist = myDir.magnitude;
+            myDir.Normalize();
+            // Turns back at max range or just before hitting world geometry within this tick's
+            // travel.
+            if (dist >= range || Physics.Raycast(transform.position, transform.forward, rigidbody.velocity.magnitude * Time.fixedDeltaTime, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                returning = true;
+            if (returning)
+            {
+                // Catch radius around the owner's core position.
+                if (dist < 0.25f)
+                {
+                    gameObject.SetActive(false);
+                    Destroy(gameObject);
+                    return;
+                }
+                currentSpeed += speedGrowth * Time.fixedDeltaTime;
+                rigidbody.velocity = myDir * currentSpeed;
+                transform.rotation = Quaternion.LookRotation(-myDir);
+            }
+        }
+    }
+}
