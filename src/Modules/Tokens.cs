@@ -58,7 +58,7 @@ namespace Pyke.Modules
             // Index 2 is read as the Bone Skewer projectile and index 0 below as the Bone Harpoon.
             // Reordering projectilePrefabs changes which numbers appear, and a prefab without the
             // component gives a null reference.
-            string desc3 = "Quickly tap to throw a Bone Skewer which pierces enemies, dealing <style=cIsDamage>" + 100f * Assets.mainContentPack.projectilePrefabs[2].GetComponent<ProjectileOverlapAttack>().damageCoefficient + "% damange</style> and slowing them by <style=cIsUtility>60%</style> for <style=cIsUtility>2 seconds</style>." + Environment.NewLine + Environment.NewLine;
+            string desc3 = "Quickly tap to throw a Bone Skewer which pierces enemies, dealing <style=cIsDamage>" + 100f * Assets.mainContentPack.projectilePrefabs[2].GetComponent<ProjectileOverlapAttack>().damageCoefficient + "% damage</style> and slowing them by <style=cIsUtility>60%</style> for <style=cIsUtility>2 seconds</style>." + Environment.NewLine + Environment.NewLine;
             desc3 += "Hold and release to instead throw a Bone Harpoon, which deals <style=cIsDamage>" + 100f * Assets.mainContentPack.projectilePrefabs[0].GetComponent<HarpoonComponent>().damageCoefficient + "%</style> damage and reels in the target.";
 
             LanguageAPI.Add(token + "SECONDARY_NAME", "Bone Skewer");
