@@ -89,6 +89,7 @@ namespace Pyke
         public void BeginHealing()
         {
             heal = true;
+            healTimer = 0;
             damageTracker.Clear();
             // Example: 120 damage remembered and healDuration 4 heals 30 per second; the pool is
             // then emptied.
