@@ -47,6 +47,7 @@ public class PykeTests
         var start = Process.Start(new ProcessStartInfo("dotnet", "example.dll") { WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true });
         start.StandardInput.Close();
         var lines = start.StandardOutput.ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        Directory.Delete(folder, true);
         Assert.Equal(new[] { "Loading [Pyke 0.1.1]", "Pyke: AssetBundle not found", "Pyke: SoundBank name not provided; skipping",
             "Pyke: AssetBundle not found. Unable to populate", "No loaded content pack holds a survivor (is pykeassetbundle beside Pyke.dll?)" }, lines);
     }
