@@ -52,6 +52,12 @@ namespace Pyke
         }
         public void FixedUpdate()
         {
+            // The harpoon goes with an owner that dies or is removed.
+            if (!controller.owner)
+            {
+                Destroy(gameObject);
+                return;
+            }
             // Direction points from the harpoon back toward the owner, used for the return leg.
             var myDir = (controller.owner.transform.position - transform.position);
             var dist = myDir.magnitude;

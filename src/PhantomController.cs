@@ -29,6 +29,12 @@ namespace Pyke
         private void FixedUpdate()
         {
             age += Time.fixedDeltaTime;
+            // The phantom goes with an owner that dies or is removed.
+            if (!controller.owner)
+            {
+                Destroy(gameObject);
+                return;
+            }
             if(age >= waitDuration)
             {
                 if (!hasFired)

@@ -26,7 +26,7 @@ namespace Pyke
             body = GetComponent<CharacterBody>();
             // Using any skill while invisible ends invisibility and cloak and converts the
             // remaining time into the damage buff.
-            body.onSkillActivatedAuthority += (GenericSkill self) =>
+            body.onSkillActivatedServer += (GenericSkill self) =>
             {
                 if (self.characterBody.HasBuff(Buffs.invisDef))
                 {

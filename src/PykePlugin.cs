@@ -71,12 +71,13 @@ namespace Pyke
             {
                 // Execute applies only to hits whose inflictor is the shared dummy object, on
                 // targets not immune to executes, below 10% combined health; damage is raised to
-                // finish them.
+                // finish them, and bypasses armor, which would lower it again.
                 if (info.inflictor == Pyke.States.Skills.DeathFromBelowAttack.dummy && 
                 (self.body.bodyFlags & RoR2.CharacterBody.BodyFlags.ImmuneToExecutes) == 0 &&
                 self.combinedHealthFraction < 0.1f)
                 {
                     info.damage = self.combinedHealth;
+                    info.damageType |= RoR2.DamageType.BypassArmor;
                 }
                 orig(self, info);
                 // Rejected hits (blocked, immune) neither count toward healing nor slow.

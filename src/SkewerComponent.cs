@@ -27,6 +27,12 @@ namespace Pyke
         public void FixedUpdate()
         {
             age += Time.fixedDeltaTime;
+            // The skewer goes with an owner that dies or is removed.
+            if (!ownerBody)
+            {
+                Destroy(gameObject);
+                return;
+            }
             var myDir = (ownerBody.corePosition - transform.position);
             var dist = myDir.magnitude;
             myDir.Normalize();
@@ -36,8 +42,9 @@ namespace Pyke
                 returning = true;
             if (returning)
             {
-                // Catch radius around the owner's core position.
-                if (dist < 0.25f)
+                // Caught within a radius around the owner's core position, or within this tick's
+                // travel so that a fast return can't overshoot.
+                if (dist < 0.25f || dist < currentSpeed * Time.fixedDeltaTime)
                 {
                     gameObject.SetActive(false);
                     Destroy(gameObject);

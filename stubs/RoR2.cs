@@ -14,7 +14,7 @@ namespace RoR2
     public enum TeamIndex { Player, Monster }
     public enum BuffIndex { None = -1 }
     public enum DamageColorIndex { Default }
-    [Flags] public enum DamageType { Generic = 0, Stun1s = 1, BypassOneShotProtection = 2 }
+    [Flags] public enum DamageType { Generic = 0, Stun1s = 1, BypassOneShotProtection = 2, BypassArmor = 4 }
     public struct ProcChainMask { }
     public class EffectDef { }
 
@@ -55,6 +55,7 @@ namespace RoR2
         public float damage;
         public bool rejected;
         public GameObject attacker, inflictor;
+        public DamageType damageType;
     }
 
     public class CharacterBody : MonoBehaviour
@@ -70,7 +71,7 @@ namespace RoR2
         public float maxHealth, damage, attackSpeed, moveSpeed, armor;
         public List<TimedBuff> timedBuffs = new List<TimedBuff>();
         float lastCombatTime = float.NegativeInfinity;
-        public event Action<GenericSkill> onSkillActivatedAuthority;
+        public event Action<GenericSkill> onSkillActivatedServer;
 
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
         public HurtBoxGroup hurtBoxGroup => GetComponent<ModelLocator>().modelTransform.GetComponent<HurtBoxGroup>();
@@ -126,7 +127,7 @@ namespace RoR2
         }
 
         internal void EnterCombat() => lastCombatTime = Time.fixedTime;
-        internal void OnSkillActivated(GenericSkill skill) => onSkillActivatedAuthority?.Invoke(skill);
+        internal void OnSkillActivated(GenericSkill skill) => onSkillActivatedServer?.Invoke(skill);
     }
 
     public class HealthComponent : MonoBehaviour
@@ -146,7 +147,9 @@ namespace RoR2
                 info.rejected = true;
                 return;
             }
-            self.health = Math.Max(0, self.health - info.damage);
+            // Armor lowers the damage taken: 100 armor halves it.
+            var damage = (info.damageType & DamageType.BypassArmor) == 0 ? info.damage * 100 / (100 + Math.Max(0, self.body.armor)) : info.damage;
+            self.health = Math.Max(0, self.health - damage);
             self.body.EnterCombat();
             if (info.attacker)
                 info.attacker.GetComponent<CharacterBody>()?.EnterCombat();
@@ -228,7 +231,7 @@ namespace RoR2
                 ignoredHealthComponents.Add(target);
                 hitResults?.Add(hurtBox);
                 hit = true;
-                target.TakeDamage(new DamageInfo { damage = damage, attacker = attacker, inflictor = inflictor });
+                target.TakeDamage(new DamageInfo { damage = damage, attacker = attacker, inflictor = inflictor, damageType = damageType });
             }
             return hit;
         }

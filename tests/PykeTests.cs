@@ -141,6 +141,13 @@ public class PykeTests
         Assert.InRange(game.monsters[0].timedBuffs.Single(buff => buff.buffIndex == RoR2Content.Buffs.Slow60.buffIndex).timer, 1.5f, 2);
         game.Execute("wait 1.5");
         Assert.Empty(Engine.All<SkewerComponent>());
+        // At double attack speed the return covers more than the catch radius in a step.
+        game = Play("aim 0 1 10");
+        game.survivor.baseAttackSpeed = 2;
+        game.survivor.RecalculateStats();
+        foreach (var line in new[] { "press secondary", "wait 0.05", "release secondary", "wait 1.5" })
+            game.Execute(line);
+        Assert.Empty(Engine.All<SkewerComponent>());
     }
 
     [Fact]
@@ -180,7 +187,7 @@ public class PykeTests
         Assert.True(Has(body, "PykeInvisibility") && body.hasCloakBuff);
         Assert.Equal((8.75f, 30f), (body.moveSpeed, body.armor));
         game.Execute("hit 10");
-        Assert.Equal(100, body.healthComponent.health);
+        Assert.Equal(110 - 10 / 1.3f, body.healthComponent.health, 3);
         game.Execute("wait 2");
         Assert.Equal(new[] { 82f, 100f }, Health(game));
         Assert.Empty(Engine.All<PhantomController>());
@@ -211,7 +218,11 @@ public class PykeTests
     [Fact]
     public void DeathFromBelowExecutesUnlessImmuneAndAKillGivesTheChargeBack()
     {
-        var game = Play("monster 0 0 8 2000 150", "monster 0 0 8.5 2000 150 immune", "aim 0 1 8", "press special", "wait 0.2", "release special", "wait 1.2");
+        var game = Play("monster 0 0 8 2000 150", "monster 0 0 8.5 2000 150 immune", "aim 0 1 8");
+        game.monsters[0].baseArmor = 50;
+        game.monsters[0].RecalculateStats();
+        foreach (var line in new[] { "press special", "wait 0.2", "release special", "wait 1.2" })
+            game.Execute(line);
         Assert.Equal(new[] { 0f, 30f }, Health(game));
         Assert.Equal(1, game.survivor.GetComponent<SkillLocator>().special.stock);
     }

@@ -28,7 +28,8 @@ namespace Pyke.States.Skills
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (!hasFired)
+            // The authority alone throws; other copies of the state would throw again.
+            if (!hasFired && isAuthority)
             {
                 // Fires on release or after holding for the full duration.
                 if (!IsKeyDownAuthority() || fixedAge >= duration)

@@ -55,7 +55,8 @@ namespace Pyke.States.Skills
         }
         internal void Fire()
         {
-            if(!hasFired)
+            // The authority alone strikes; other copies of the state would strike again.
+            if(!hasFired && isAuthority)
             {
                 List<HurtBox> list = new List<HurtBox>();
                 // Collects hurt boxes hit this swing to detect kills.

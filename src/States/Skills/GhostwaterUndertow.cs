@@ -27,10 +27,12 @@ namespace Pyke.States.Skills
             // Hurt boxes are off for the dash; OnExit restores the counter.
             hurtBoxGroup._hurtBoxesDeactivatorCounter++;
             // Phantom spawns at the start point and later homes back through the owner.
-            ProjectileManager.instance.FireProjectile(phantomPrefab,
-                transform.position,
-                transform.rotation,
-                gameObject, damageStat, 0f, RollCrit());
+            // The authority alone fires it; other copies of the state would fire again.
+            if (isAuthority)
+                ProjectileManager.instance.FireProjectile(phantomPrefab,
+                    transform.position,
+                    transform.rotation,
+                    gameObject, damageStat, 0f, RollCrit());
             
             characterBody.AddTimedBuff(Buffs.invisDef.buffIndex, buffDuration);
             characterBody.AddTimedBuff(RoR2Content.Buffs.Cloak, buffDuration);
