@@ -281,7 +281,7 @@ namespace RoR2
         {
             if (!hitInfo.hitHurtBox)
                 return false;
-            hitInfo.hitHurtBox.healthComponent.TakeDamage(new DamageInfo { damage = damage, attacker = owner, inflictor = weapon });
+            hitInfo.hitHurtBox.healthComponent.TakeDamage(new DamageInfo { damage = damage, attacker = owner, inflictor = weapon, damageType = damageType });
             return true;
         }
     }
