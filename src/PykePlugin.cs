@@ -58,13 +58,13 @@ namespace Pyke
                 // whatever items add.
                 var newMaxHealth = self.baseMaxHealth + (self.level - 1f) * self.levelMaxHealth;
                 // Bonus health lost above, e.g. 276 computed max minus 176 base gives 100.
-                var newDamage = self.maxHealth - newMaxHealth;
+                var bonusHealth = self.maxHealth - newMaxHealth;
                 self.maxHealth = newMaxHealth;
                 // Current health is clamped so it never exceeds the lowered maximum.
                 if (self.healthComponent.health > self.maxHealth)
                     self.healthComponent.health = self.maxHealth;
                 // Each point of bonus health becomes 0.34 damage, so the 100 above adds 34 damage.
-                self.damage += newDamage * 0.34f;
+                self.damage += bonusHealth * 0.34f;
             };
 
             On.RoR2.HealthComponent.TakeDamage += (orig, self, info) =>
@@ -72,7 +72,7 @@ namespace Pyke
                 // Execute applies only to hits whose inflictor is the shared dummy object, on
                 // targets not immune to executes, below 10% combined health; damage is raised to
                 // finish them, and bypasses armor, which would lower it again.
-                if (info.inflictor == Pyke.States.Skills.DeathFromBelowAttack.dummy && 
+                if (info.inflictor == DeathFromBelowAttack.dummy && 
                 (self.body.bodyFlags & RoR2.CharacterBody.BodyFlags.ImmuneToExecutes) == 0 &&
                 self.combinedHealthFraction < 0.1f)
                 {
@@ -85,7 +85,7 @@ namespace Pyke
                 {
                     var component = self.GetComponent<PykeComponent>();
                     if (component)
-                        (component as PykeComponent).AddHit(info.damage);
+                        component.AddHit(info.damage);
                     if (info.inflictor && info.inflictor.GetComponent<SkewerComponent>())
                     {
                         // Skewer hits slow for a fixed duration with at most one stack.
