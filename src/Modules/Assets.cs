@@ -35,9 +35,9 @@ namespace Pyke.Modules
         {
             if (mainAssetBundle == null)
             {
-                string message = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string pluginDirectory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 // Bundle must sit next to the plugin DLL.
-                mainAssetBundle = AssetBundle.LoadFromFile(System.IO.Path.Combine(message, assetBundleName));
+                mainAssetBundle = AssetBundle.LoadFromFile(System.IO.Path.Combine(pluginDirectory, assetBundleName));
                 if (!mainAssetBundle)
                 {
                     UnityEngine.Debug.LogError("Pyke: AssetBundle not found");
