@@ -13,7 +13,7 @@ namespace Pyke.States.Skills
         [SerializeField]
         public GameObject areaIndicatorPrefab;
 
-        private GameObject prefab;
+        private GameObject areaIndicator;
         private bool goodPlacement = false;
         private bool beginTeleport = false;
         private float teleportTimer;
@@ -21,7 +21,7 @@ namespace Pyke.States.Skills
         public override void OnEnter()
         {
             base.OnEnter();
-            prefab = UnityEngine.Object.Instantiate<GameObject>(this.areaIndicatorPrefab);
+            areaIndicator = UnityEngine.Object.Instantiate<GameObject>(this.areaIndicatorPrefab);
         }
         public override void FixedUpdate()
         {
@@ -31,7 +31,7 @@ namespace Pyke.States.Skills
                 goodPlacement = false;
                 Ray look = GetAimRay();
                 RaycastHit info = new RaycastHit();
-                if (Physics.Raycast(look, out info, 1024, (int)LayerIndex.world.mask | (int)LayerIndex.entityPrecise.mask))
+                if (Physics.Raycast(look, out info, 1024, LayerIndex.world.mask | LayerIndex.entityPrecise.mask))
                 {
                     // Valid targets are entities or ground flatter than maxSlopeAngle.
                     if (info.transform.gameObject.layer == LayerIndex.entityPrecise.intVal || Vector3.Angle(Vector3.up, info.normal) < maxSlopeAngle)
@@ -41,9 +41,9 @@ namespace Pyke.States.Skills
                 }
                 if (goodPlacement)
                 {
-                    prefab.transform.position = info.point;
+                    areaIndicator.transform.position = info.point;
                 }
-                prefab.SetActive(goodPlacement);
+                areaIndicator.SetActive(goodPlacement);
             } else
             {
                 // Releasing with no valid spot refunds the charge and cancels.
@@ -65,7 +65,7 @@ namespace Pyke.States.Skills
                 if(!beginTeleport)
                 {
                     // Velocity covers the distance in exactly teleportDuration.
-                    velocity = (prefab.transform.position - characterBody.corePosition)/teleportDuration;
+                    velocity = (areaIndicator.transform.position - characterBody.corePosition)/teleportDuration;
                     // Disables hurt boxes during the teleport; OnExit must undo it exactly once.
                     characterBody.hurtBoxGroup._hurtBoxesDeactivatorCounter++;
                     beginTeleport = true;
@@ -83,7 +83,7 @@ namespace Pyke.States.Skills
             if (beginTeleport)
                 characterBody.hurtBoxGroup._hurtBoxesDeactivatorCounter--;
             // Area indicator is local-only and always removed on exit.
-            Destroy(prefab);
+            Destroy(areaIndicator);
             base.OnExit();
         }
 
