@@ -59,9 +59,9 @@ namespace Pyke
                 return;
             }
             // Direction points from the harpoon back toward the owner, used for the return leg.
-            var myDir = (controller.owner.transform.position - transform.position);
-            var dist = myDir.magnitude;
-            myDir.Normalize();
+            var toOwner = (controller.owner.transform.position - transform.position);
+            var dist = toOwner.magnitude;
+            toOwner.Normalize();
             // Passing range counts as a hit so it turns back even without striking anything.
             if (dist > range)
                 hasHit = true;
@@ -79,8 +79,8 @@ namespace Pyke
             {
                 // Return speed grows each tick so it always catches up with a moving owner.
                 currentSpeed += speedGrowth * Time.fixedDeltaTime;
-                transform.rotation = Quaternion.LookRotation(-myDir);
-                rigidbody.velocity = myDir * currentSpeed;
+                transform.rotation = Quaternion.LookRotation(-toOwner);
+                rigidbody.velocity = toOwner * currentSpeed;
                 // Despawns once close enough to the owner.
                 if (dist < killDistance)
                 {

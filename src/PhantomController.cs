@@ -43,17 +43,17 @@ namespace Pyke
                     attack.enabled = true;
                     hasFired = true;
                 }
-                var myDir = (controller.owner.transform.position - transform.position);
+                var toOwner = (controller.owner.transform.position - transform.position);
                 // Checked before steering so the phantom is destroyed instead of jittering around
                 // the owner.
-                if(myDir.magnitude < killDistance)
+                if(toOwner.magnitude < killDistance)
                 {
                     gameObject.SetActive(false);
                     Destroy(gameObject);
                     return;
                 }
-                myDir.Normalize();
-                rigidbody.velocity = myDir * speed;
+                toOwner.Normalize();
+                rigidbody.velocity = toOwner * speed;
             }
         }
     }

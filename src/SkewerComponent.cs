@@ -33,9 +33,9 @@ namespace Pyke
                 Destroy(gameObject);
                 return;
             }
-            var myDir = (ownerBody.corePosition - transform.position);
-            var dist = myDir.magnitude;
-            myDir.Normalize();
+            var toOwner = (ownerBody.corePosition - transform.position);
+            var dist = toOwner.magnitude;
+            toOwner.Normalize();
             // Turns back at max range or just before hitting world geometry within this tick's
             // travel.
             if (dist >= range || Physics.Raycast(transform.position, transform.forward, rigidbody.velocity.magnitude * Time.fixedDeltaTime, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
@@ -51,8 +51,8 @@ namespace Pyke
                     return;
                 }
                 currentSpeed += speedGrowth * Time.fixedDeltaTime;
-                rigidbody.velocity = myDir * currentSpeed;
-                transform.rotation = Quaternion.LookRotation(-myDir);
+                rigidbody.velocity = toOwner * currentSpeed;
+                transform.rotation = Quaternion.LookRotation(-toOwner);
             }
         }
     }
