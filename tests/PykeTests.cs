@@ -12,7 +12,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each job played through the start's host code, with the commands a player would type.
+// The plugin played through the start's host code, with the commands a player would type.
 public class PykeTests
 {
     static PykeTests() => Game.Load(AppContext.BaseDirectory, TextWriter.Null);
