@@ -17,9 +17,10 @@ public class PykeTests
 {
     static PykeTests() => Game.Load(AppContext.BaseDirectory, TextWriter.Null);
 
-    static Game Play(params string[] lines)
+    static Game Play(params string[] lines) => Play(new Game(TextWriter.Null), lines);
+
+    static Game Play(Game game, params string[] lines)
     {
-        var game = new Game(TextWriter.Null);
         foreach (var line in lines)
             game.Execute(line);
         return game;
@@ -145,8 +146,7 @@ public class PykeTests
         game = Play("aim 0 1 10");
         game.survivor.baseAttackSpeed = 2;
         game.survivor.RecalculateStats();
-        foreach (var line in new[] { "press secondary", "wait 0.05", "release secondary", "wait 1.5" })
-            game.Execute(line);
+        Play(game, "press secondary", "wait 0.05", "release secondary", "wait 1.5");
         Assert.Empty(Engine.All<SkewerComponent>());
     }
 
@@ -221,8 +221,7 @@ public class PykeTests
         var game = Play("monster 0 0 8 2000 150", "monster 0 0 8.5 2000 150 immune", "aim 0 1 8");
         game.monsters[0].baseArmor = 50;
         game.monsters[0].RecalculateStats();
-        foreach (var line in new[] { "press special", "wait 0.2", "release special", "wait 1.2" })
-            game.Execute(line);
+        Play(game, "press special", "wait 0.2", "release special", "wait 1.2");
         Assert.Equal(new[] { 0f, 30f }, Health(game));
         Assert.Equal(1, game.survivor.GetComponent<SkillLocator>().special.stock);
     }
